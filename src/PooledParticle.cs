@@ -79,23 +79,21 @@ namespace com.torvinex.utils
             // While AutoRelease is false the effect stays alive even after its particles are gone.
             if (!AutoRelease) return;
 
-            // Despite its name, this stays true only when no system has live particles, which is
-            // when the effect is released.
-            bool hasParticles = true;
+            // Stays true only when no system has live particles, which is when the effect is
+            // released.
+            bool allFinished = true;
             // With no cached systems, the loop starts at index 0 of a null array. When the array
             // is empty, it starts at -1 and does not run.
             for (var i = particles == null ? 0 : particles.Length - 1; i >= 0; i--)
             {
-                var p = particles[i];
-
-                if (p.IsAlive(false))
+                if (particles[i].IsAlive(false))
                 {
-                    hasParticles = false;
+                    allFinished = false;
                     break;
                 }
             }
 
-            if (hasParticles)
+            if (allFinished)
             {
                 Destroy();
             }
@@ -104,10 +102,10 @@ namespace com.torvinex.utils
         public virtual void Destroy()
         {
             // Goes through the pool when possible so the instance is reused rather than destroyed.
-            var pool = GetComponent<PooledGameObject>();
-            if (pool)
+            var pooled = GetComponent<PooledGameObject>();
+            if (pooled)
             {
-                pool.Release();
+                pooled.Release();
             }
             else
             {

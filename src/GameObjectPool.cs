@@ -110,8 +110,7 @@ namespace com.torvinex.utils
             PooledGameObject newObj = null;
             if (prefab != null)
             {
-                var pool = this.GetOrCreatePool(prefab);
-                newObj = pool.TryGet(prefab, parent, worldPos, worldRotation, worldPositionStays);
+                newObj = GetOrCreatePool(prefab).TryGet(prefab, parent, worldPos, worldRotation, worldPositionStays);
             }
             return newObj;
         }

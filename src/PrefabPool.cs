@@ -281,8 +281,7 @@ namespace com.torvinex.utils
                 obj.GetComponents<IPoolableGameObject>(list);
                 for (int i = 0, n = list.Count; i < n; ++i)
                 {
-                    var poolable = list[i];
-                    poolable.OnPoolAwake();
+                    list[i].OnPoolAwake();
                 }
                 ReturnTempList(list);
             }
@@ -298,8 +297,7 @@ namespace com.torvinex.utils
                 obj.GetComponents<IPoolableGameObject>(list);
                 for (int i = 0, n = list.Count; i < n; ++i)
                 {
-                    var poolable = list[i];
-                    poolable.OnPoolSleep();
+                    list[i].OnPoolSleep();
                 }
                 ReturnTempList(list);
             }
